@@ -116,6 +116,7 @@ namespace LuaFramework {
 						StartCoroutine(AskMyIP());
 						bNetwork_valiable = true;
 						bSendComplated = true;
+						Util.CallGlobalMethod("LoginToServer");
 						Util.Log("connectSuccess", false);
 						break;
 				}
@@ -823,7 +824,7 @@ namespace LuaFramework {
 
         IEnumerator AskMyIP()
         {
-            WWW www = new WWW("http://whatismyip.akamai.com/");
+            WWW www = new WWW(AppConst.strMyIPUrl);
             yield return www;
             if (www.error == null)
             {
