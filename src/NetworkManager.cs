@@ -55,15 +55,23 @@ namespace LuaFramework {
         Queue<eReconennectMsgType> m_ReconnectAsyncMsg = new Queue<eReconennectMsgType>();
         public void PushReconnectAsyncMsg(eReconennectMsgType msg)
         {
-            m_ReconnectAsyncMsg.Enqueue(msg);
+            lock (m_ReconnectAsyncMsg)
+            {
+                m_ReconnectAsyncMsg.Enqueue(msg);
+            }
         }
 
         void DealNetWorkAsyncMsg()
         {
-            // The queue is filled from socket callback threads while this loop runs on the main
-            // thread. Clear() afterwards drops anything enqueued during the loop, and no lock
-            // guards either side.
-            foreach (eReconennectMsgType it in m_ReconnectAsyncMsg)
+            // The queue is filled from socket callback threads, so it is emptied under its lock
+            // before the messages are handled on the main thread.
+            eReconennectMsgType[] msgs;
+            lock (m_ReconnectAsyncMsg)
+            {
+                msgs = m_ReconnectAsyncMsg.ToArray();
+                m_ReconnectAsyncMsg.Clear();
+            }
+            foreach (eReconennectMsgType it in msgs)
             {
                 switch (it)
                 {
@@ -121,7 +129,6 @@ namespace LuaFramework {
 						break;
 				}
 			}
-			m_ReconnectAsyncMsg.Clear();
 		}
 		public bool bReconnecting { get { return bReconnect; } }
 
@@ -170,6 +177,7 @@ namespace LuaFramework {
         {
             bReconnect = true;
             CancelInvoke("SendHeartMsg");
+            nReconnectTime = 0;
             StartReconnect();
         }
 
@@ -688,9 +696,9 @@ namespace LuaFramework {
         private void sendCallback(IAsyncResult asyncSend)
         {
             Socket remote = (Socket)asyncSend.AsyncState;
-            // This runs on a socket thread. It uses the current ClientSock rather than `remote`,
-            // so it can throw if the socket was replaced or closed in the meantime.
-            int sent = ClientSock.EndSend(asyncSend);
+            // This runs on a socket thread, and ends the send on the socket it was started on,
+            // which a reconnect may have replaced since.
+            int sent = remote.EndSend(asyncSend);
 			bSendComplated = true;
 
             if (!AppConst.bPostInfoToServer)

@@ -23,6 +23,12 @@ public class SceneTest : IDisposable
     protected GameMager game;
     protected NetworkManager net;
 
+    // The test runner holds some pool threads, and socket callbacks must not wait for new ones.
+    static SceneTest()
+    {
+        ThreadPool.SetMinThreads(16, 16);
+    }
+
     public SceneTest()
     {
         Console.SetOut(log);
