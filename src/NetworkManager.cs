@@ -865,16 +865,13 @@ namespace LuaFramework {
             nPort = 0;
             bReconnect = false;
             nReconnectTime = 0;
-            // This resets the attempt limit to 3, while the field starts at 5. nMaxReconnectRound
-            // and nReconnectRound are left unchanged.
-            nMaxReconnectTime = 3;
+            nMaxReconnectTime = 5;
+            nReconnectRound = 0;
             fHeartTime = 0;
             fHeartRepeatTime = 10;
             fCheckReconnectTime = 2f;
             bCheckNoConnect = false;
-            // After a Reset the pool is null, so receiving, GetMsg and the insert helpers all need
-            // Awake to have run again first.
-            m_msgPool = null;
+            m_msgPool = new MemPool(100, 4096);
             fStartConnectTime = 0;
             nLoopCount = 0;
             bShowRecvMsg = false;
