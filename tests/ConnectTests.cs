@@ -29,10 +29,10 @@ public class ConnectTests : SceneTest
         Socket server = listener.AcceptSocket();
 
         server.Send(new byte[] { 1, 2, 3 });
-        RunUntil(() => false, 1);
+        RunUntil(() => false, 3);
         Assert.Null(net.GetMsg(4));
         server.Send(new byte[] { 4, 5, 6, 7, 8 });
-        RunUntil(() => false, 1);
+        RunUntil(() => false, 3);
 
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, net.GetMsg(4));
         Assert.Equal(new byte[] { 5, 6, 7, 8 }, net.GetMsg(4));

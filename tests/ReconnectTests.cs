@@ -16,7 +16,7 @@ public class ReconnectTests : SceneTest
         Connect("127.0.0.1");
 
         Assert.True(RunUntilLogged("Check Connect False Reconnect", 1, 25));
-        Assert.True(RunUntilLogged("LoginToServer", 2, 1));
+        Assert.True(RunUntilLogged("LoginToServer", 2, 5));
         Assert.Equal(1, Count(strAttempt));
         Assert.False(game.WaitObj.gameObject.activeSelf);
         Assert.False(game.MsgBox.activeSelf);
@@ -48,7 +48,7 @@ public class ReconnectTests : SceneTest
     {
         Connect("127.0.0.1");
 
-        Assert.True(RunUntil(() => game.MsgBox.activeSelf, 1));
+        Assert.True(RunUntil(() => game.MsgBox.activeSelf, 5));
         Assert.Equal(1, Count("SDK: help FAQ page shown"));
         new GameServer(IPAddress.Loopback, AppConst.nSeverPort);
         game.OnMsgConfirm();

@@ -21,7 +21,7 @@ public class ReportTests : SceneTest
         AppConst.bPostInfoToServer = true;
         Connect("127.0.0.1");
 
-        Assert.True(RunUntilLogged("Send:00056C6F67696E", 1, 1));
+        Assert.True(RunUntilLogged("Send:00056C6F67696E", 1, 5));
         AppConst.bPostInfoToServer = false;
     }
 

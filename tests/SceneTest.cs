@@ -74,8 +74,12 @@ public class SceneTest : IDisposable
         return RunUntil(() => Count(str) >= nTimes, fMaxSeconds);
     }
 
+    // Socket threads may write too; Console.Out is the synchronized writer around the log.
     protected int Count(string str)
     {
-        return Regex.Matches(log.ToString(), Regex.Escape(str)).Count;
+        lock (Console.Out)
+        {
+            return Regex.Matches(log.ToString(), Regex.Escape(str)).Count;
+        }
     }
 }
