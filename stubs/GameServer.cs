@@ -45,7 +45,7 @@ public class GameServer
         client.Close();
     }
 
-    public static HttpListener StartAddressService(int nPort)
+    public static void StartAddressService(int nPort)
     {
         HttpListener http = new HttpListener();
         http.Prefixes.Add("http://127.0.0.1:" + nPort + "/");
@@ -60,7 +60,6 @@ public class GameServer
                 ctx.Response.Close();
             }
         }, TaskCreationOptions.LongRunning);
-        return http;
     }
 
     public static void Main(string[] args)

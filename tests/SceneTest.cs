@@ -18,7 +18,6 @@ using Xunit;
 public class SceneTest : IDisposable
 {
     private static int nAddressPort = FreePort();
-    private static HttpListener addressService = GameServer.StartAddressService(nAddressPort);
     protected StringWriter log = new StringWriter();
     protected GameMager game;
     protected NetworkManager net;
@@ -27,6 +26,7 @@ public class SceneTest : IDisposable
     static SceneTest()
     {
         ThreadPool.SetMinThreads(16, 16);
+        GameServer.StartAddressService(nAddressPort);
     }
 
     public SceneTest()
