@@ -58,7 +58,10 @@ namespace UnityEngine
                 {
                     invokes.Remove(inv);
                 }
-                inv.fDue += inv.fRepeat;
+                else
+                {
+                    inv.fDue += inv.fRepeat;
+                }
                 Send(inv.mb, inv.strMethod);
             }
             foreach (IEnumerator co in coroutines.ToArray())
