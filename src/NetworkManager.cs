@@ -599,6 +599,11 @@ namespace LuaFramework {
                 else
                 {
                     Util.Log("ReciveData is null");
+                    // 0 bytes means the server closed the link; a closed socket is not read again.
+                    if (nLen == 0)
+                    {
+                        Closed();
+                    }
                 }                
                 
             }
@@ -661,7 +666,12 @@ namespace LuaFramework {
                     send_start_tm = Time.time;
                    SocketError Errorcode;
                     IAsyncResult connect = ClientSock.BeginSend(sendmsg, 0, sendmsg.Length, SocketFlags.None, out Errorcode, new AsyncCallback(sendCallback), ClientSock);
-                  
+                    // A send that fails at once returns null and never calls sendCallback.
+                    if (connect == null)
+                    {
+                        Util.Log("send message error:" + Errorcode);
+                        bSendComplated = true;
+                    }
                 }
                 else
                 {
@@ -698,7 +708,15 @@ namespace LuaFramework {
             Socket remote = (Socket)asyncSend.AsyncState;
             // This runs on a socket thread, and ends the send on the socket it was started on,
             // which a reconnect may have replaced since.
-            int sent = remote.EndSend(asyncSend);
+            int sent = 0;
+            try
+            {
+                sent = remote.EndSend(asyncSend);
+            }
+            catch (System.Exception ex)
+            {
+                Util.Log("send message error:" + ex.Message);
+            }
 			bSendComplated = true;
 
             if (!AppConst.bPostInfoToServer)
