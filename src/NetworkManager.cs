@@ -143,9 +143,7 @@ namespace LuaFramework {
 
         public void StartHeartMsg()
         {
-            // The 10 s period must stay equal to fHeartRepeatTime, because the timeout check in
-            // SendHeartMsg compares elapsed time against that field.
-            InvokeRepeating("SendHeartMsg", 0.0f, 10f);
+            InvokeRepeating("SendHeartMsg", 0.0f, fHeartRepeatTime);
             fHeartTime = Time.realtimeSinceStartup;
         }
 
