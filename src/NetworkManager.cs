@@ -409,13 +409,10 @@ namespace LuaFramework {
                 gamemager.IpText.transform.parent.gameObject.SetActive(true);
             }
 
-            bool bcallback = false;
             // This blocks the calling thread, normally the main one, for up to 2000 ms. A false
             // result means only that the connect did not finish in time; the callback still fires
             // later.
-            bcallback = connect.AsyncWaitHandle.WaitOne(2000, true);
-           
-            return bcallback;
+            return connect.AsyncWaitHandle.WaitOne(2000, true);
         }
 
         private void connectCallback(IAsyncResult asyncConnect)
@@ -706,10 +703,9 @@ namespace LuaFramework {
             Socket remote = (Socket)asyncSend.AsyncState;
             // This runs on a socket thread, and ends the send on the socket it was started on,
             // which a reconnect may have replaced since.
-            int sent = 0;
             try
             {
-                sent = remote.EndSend(asyncSend);
+                remote.EndSend(asyncSend);
             }
             catch (System.Exception ex)
             {
