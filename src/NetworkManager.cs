@@ -660,9 +660,9 @@ namespace LuaFramework {
                     //防止对方机器掉线 发送失败
                     send_start_tm = Time.time;
                    SocketError Errorcode;
-                    IAsyncResult connect = ClientSock.BeginSend(sendmsg, 0, sendmsg.Length, SocketFlags.None, out Errorcode, new AsyncCallback(sendCallback), ClientSock);
+                    IAsyncResult send = ClientSock.BeginSend(sendmsg, 0, sendmsg.Length, SocketFlags.None, out Errorcode, new AsyncCallback(sendCallback), ClientSock);
                     // A send that fails at once returns null and never calls sendCallback.
-                    if (connect == null)
+                    if (send == null)
                     {
                         Util.Log("send message error:" + Errorcode);
                         bSendComplated = true;
